@@ -1,0 +1,6 @@
+// Stand-in for Android: the saved state handed to OnCreate. Nothing is saved here.
+namespace Android.OS;
+
+public class Bundle
+{
+}
