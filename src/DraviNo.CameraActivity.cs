@@ -85,6 +85,10 @@ public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolder
 
     private void BtnFocus_Click(object sender, System.EventArgs e)
     {
+        if (theCamera != null)
+        {
+            theCamera.AutoFocus(null);
+        }
     }
 
     protected override void OnResume()

@@ -159,7 +159,9 @@ public class CameraActivityTests : IDisposable
     {
         CameraActivity activity = Start(Front());
         Tap(activity, BtnTakePhoto);
+        Tap(activity, BtnFocus);
         Assert.False(Camera.Devices[0].IsOpen);
+        Assert.False(Camera.Devices[0].Focused);
         Assert.Equal(0, Page(activity));
     }
 
@@ -208,5 +210,12 @@ public class CameraActivityTests : IDisposable
         Tap(activity, BtnUsePhoto);
         Assert.Equal(saved, Saved());
         Assert.Equal(preview, Size(activity.FindViewById<ImageView>(CapturePreview).Bitmap));
+    }
+
+    [Fact]
+    public void FocusMakesTheOpenCameraFocus()
+    {
+        Tap(Start(Back()), BtnFocus);
+        Assert.True(Camera.Devices[0].Focused);
     }
 }
