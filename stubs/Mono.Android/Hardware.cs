@@ -127,6 +127,7 @@ public class Camera
         {
             using (SKCanvas canvas = new SKCanvas(frame))
             {
+                canvas.Clear(SKColors.Black);
                 if (scene != null)
                 {
                     using (SKImage image = SKImage.FromEncodedData(scene))
