@@ -10,7 +10,7 @@ namespace DraviNo.Tests;
 
 public class CameraActivityTests : IDisposable
 {
-    private const int BtnFocus = 0x7f05000b, BtnRetakePhoto = 0x7f05000c, BtnSwitchCamera = 0x7f05000d, BtnTakePhoto = 0x7f05000e, BtnUsePhoto = 0x7f05000f, CapturePreview = 0x7f050012, SwitchView = 0x7f050035;
+    private const int BtnFocus = 0x7f05000b, BtnRetakePhoto = 0x7f05000c, BtnSwitchCamera = 0x7f05000d, BtnTakePhoto = 0x7f05000e, BtnUsePhoto = 0x7f05000f, CameraSurface = 0x7f050010, CapturePreview = 0x7f050012, SwitchView = 0x7f050035;
 
     private readonly Android.App.Instrumentation android = new Android.App.Instrumentation();
 
@@ -74,7 +74,7 @@ public class CameraActivityTests : IDisposable
         CameraActivity activity = Start(Front(), Back(), Back());
         Assert.False(Camera.Devices[0].IsOpen);
         Assert.True(Camera.Devices[1].Previewing);
-        Assert.Same(activity.FindViewById<View>(0x7f050010), Camera.Devices[1].PreviewDisplay);
+        Assert.Same(activity.FindViewById<View>(CameraSurface), Camera.Devices[1].PreviewDisplay);
         Assert.Equal("4000x3000", Camera.Devices[1].GetParameters().PictureSize.ToString());
         Assert.Equal(ViewStates.Visible, activity.FindViewById<View>(BtnSwitchCamera).Visibility);
         Assert.Equal(ViewStates.Invisible, Start(Back()).FindViewById<View>(BtnSwitchCamera).Visibility);
