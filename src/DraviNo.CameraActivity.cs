@@ -33,6 +33,8 @@ public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolder
 
     private int cameraCurrentlyLocked;
 
+    private int pictureRotation;
+
     private string outputPath;
 
     protected override void OnCreate(Android.OS.Bundle savedInstanceState)
@@ -182,26 +184,29 @@ public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolder
             int scaledHeight = (int)System.Math.Ceiling(scale * originalHeight);
             int scaledWidth = (int)System.Math.Ceiling(scale * originalWidth);
 
+            Android.Graphics.Matrix rotation = new Android.Graphics.Matrix();
+            rotation.PostRotate(pictureRotation);
             using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
             {
-                // In this branch the saved JPEG is scaled but not rotated. Only the preview below
-                // is turned by 90 degrees.
-                Android.Graphics.Bitmap.CreateScaledBitmap(original, scaledWidth, scaledHeight, false).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 70, stream);
+                // The camera left this JPEG unturned, so it is turned like the preview below.
+                using (Android.Graphics.Bitmap scaled = Android.Graphics.Bitmap.CreateScaledBitmap(original, scaledWidth, scaledHeight, false))
+                using (Android.Graphics.Bitmap turned = Android.Graphics.Bitmap.CreateBitmap(scaled, 0, 0, scaled.Width, scaled.Height, rotation, true))
+                {
+                    turned.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 70, stream);
+                }
                 theImage = stream.ToArray();
             }
 
             int previewWidth = System.Math.Max(capturePreview.Width, capturePreview.MeasuredWidth);
             int previewHeight = System.Math.Max(capturePreview.Height, capturePreview.MeasuredHeight);
             double previewScale = System.Math.Min((double)previewWidth / original.Width, (double)previewHeight / original.Height);
-            // The preview factor is clamped to at least 1, so the preview bitmap is never smaller
-            // than the decoded photo.
-            if (previewScale < 1d)
+            // The preview factor is capped at 1, so the preview bitmap is never larger than the
+            // decoded photo.
+            if (previewScale > 1d)
             {
                 previewScale = 1d;
             }
 
-            Android.Graphics.Matrix rotation = new Android.Graphics.Matrix();
-            rotation.PostRotate(90f);
             using (Android.Graphics.Bitmap preview = Android.Graphics.Bitmap.CreateScaledBitmap(original, (int)(previewScale * original.Width), (int)(previewScale * original.Height), false))
             {
                 capturePreview.SetImageBitmap(Android.Graphics.Bitmap.CreateBitmap(preview, 0, 0, preview.Width, preview.Height, rotation, true));
@@ -222,11 +227,8 @@ public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolder
             {
                 using (Android.Graphics.Bitmap scaled = Android.Graphics.Bitmap.CreateScaledBitmap(original, scaledWidth, scaledHeight, false))
                 {
-                    Android.Graphics.Matrix rotation = new Android.Graphics.Matrix();
-                    // In this branch the saved JPEG is turned by 270 degrees after scaling, so the
-                    // stored bytes are rotated. The preview stays unrotated.
-                    rotation.PostRotate(270f);
-                    Android.Graphics.Bitmap.CreateBitmap(scaled, 0, 0, scaled.Width, scaled.Height, rotation, true).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 70, stream);
+                    // In this branch the saved JPEG is not turned, like the preview below.
+                    scaled.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 70, stream);
                     scaled.Recycle();
                 }
                 theImage = stream.ToArray();
@@ -235,12 +237,13 @@ public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolder
             int previewWidth = System.Math.Max(capturePreview.Width, capturePreview.MeasuredWidth);
             int previewHeight = System.Math.Max(capturePreview.Height, capturePreview.MeasuredHeight);
             double previewScale = System.Math.Min((double)previewWidth / original.Width, (double)previewHeight / original.Height);
-            if (previewScale < 1d)
+            if (previewScale > 1d)
             {
                 previewScale = 1d;
             }
             capturePreview.SetImageBitmap(Android.Graphics.Bitmap.CreateScaledBitmap(original, (int)(previewScale * original.Width), (int)(previewScale * original.Height), false));
         }
+        original.Dispose();
         // This switches to the review view holding capturePreview. Retake goes back with
         // ShowPrevious.
         switchView.ShowNext();
@@ -360,10 +363,10 @@ public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolder
             // 90 - 0 gives 90, and 90 - 270 + 360 gives 180.
             degrees = (cameraInfo.Orientation - degrees + 360) % 360;
         }
-        // The same angle drives both the on-screen preview and the rotation requested for captured
-        // JPEGs.
+        // A front camera's JPEG is not mirrored, so its rotation turns the other way.
         camera.SetDisplayOrientation(degrees);
-        parameters.SetRotation(degrees);
+        pictureRotation = cameraInfo.Facing == Android.Hardware.CameraFacing.Front ? (360 - degrees) % 360 : degrees;
+        parameters.SetRotation(pictureRotation);
 
         if (parameters.SupportedFocusModes.Contains("auto"))
         {

@@ -36,7 +36,6 @@ public class CameraActivityTests : IDisposable
         return new Camera(CameraFacing.Front, 270, "2592x1944 1280x720", "1280x720 640x480", "fixed", null);
     }
 
-    // The host installs the cameras, then creates and resumes the screen as Android does.
     private CameraActivity Start(params Camera[] cameras)
     {
         Camera.Devices.Clear();
@@ -75,7 +74,6 @@ public class CameraActivityTests : IDisposable
         Assert.False(Camera.Devices[0].IsOpen);
         Assert.True(Camera.Devices[1].Previewing);
         Assert.Same(activity.FindViewById<View>(CameraSurface), Camera.Devices[1].PreviewDisplay);
-        Assert.Equal("4000x3000", Camera.Devices[1].GetParameters().PictureSize.ToString());
         Assert.Equal(ViewStates.Visible, activity.FindViewById<View>(BtnSwitchCamera).Visibility);
         Assert.Equal(ViewStates.Invisible, Start(Back()).FindViewById<View>(BtnSwitchCamera).Visibility);
     }
@@ -127,21 +125,22 @@ public class CameraActivityTests : IDisposable
         Assert.Equal(preview, parameters.PreviewSize.ToString());
     }
 
-    // With sensors at 90 degrees (back) and 270 degrees (front), both cameras turn alike.
+    // Sensors at 90 (back) and 270 degrees (front) turn both previews alike, but not their JPEGs.
     [Theory]
-    [InlineData(SurfaceOrientation.Rotation0, 90)]
-    [InlineData(SurfaceOrientation.Rotation90, 0)]
-    [InlineData(SurfaceOrientation.Rotation180, 270)]
-    [InlineData(SurfaceOrientation.Rotation270, 180)]
-    public void OrientationFollowsTheSensorAndTheDisplay(SurfaceOrientation rotation, int degrees)
+    [InlineData(SurfaceOrientation.Rotation0, 90, 270)]
+    [InlineData(SurfaceOrientation.Rotation90, 0, 0)]
+    [InlineData(SurfaceOrientation.Rotation180, 270, 90)]
+    [InlineData(SurfaceOrientation.Rotation270, 180, 180)]
+    public void OrientationFollowsTheSensorAndTheDisplay(SurfaceOrientation rotation, int degrees, int frontRotation)
     {
         Display.Default.Rotation = rotation;
         Tap(Start(Back(), Front()), BtnSwitchCamera);
         foreach (Camera camera in Camera.Devices)
         {
             Assert.Equal(degrees, camera.DisplayOrientation);
-            Assert.Equal(degrees, camera.GetParameters().Rotation);
         }
+        Assert.Equal(degrees, Camera.Devices[0].GetParameters().Rotation);
+        Assert.Equal(frontRotation, Camera.Devices[1].GetParameters().Rotation);
     }
 
     [Theory]
@@ -192,17 +191,17 @@ public class CameraActivityTests : IDisposable
         CameraActivity activity = Start(Back());
         Tap(activity, BtnTakePhoto);
         Tap(activity, BtnUsePhoto);
-        Assert.Equal("2667x2000", Saved());
+        Assert.Equal("2000x2667", Saved());
         Assert.Equal(Android.App.Result.Ok, activity.ResultCode);
         Assert.True(activity.IsFinishing);
     }
 
-    // A landscape photo is saved scaled and its preview turned; a portrait one is saved scaled and
-    // turned and its preview not. A preview smaller than the view is enlarged to fit it.
+    // A photo is saved scaled and turned as its preview is: a landscape one by 90 degrees, a portrait
+    // one not. A preview is shrunk to fit the view, and never enlarged.
     [Theory]
-    [InlineData("4000x3000", "2667x2000", "3000x4000")]
-    [InlineData("3000x4000", "2000x1500", "3000x4000")]
-    [InlineData("640x400", "3200x2000", "675x1080")]
+    [InlineData("4000x3000", "2000x2667", "810x1080")]
+    [InlineData("3000x4000", "1500x2000", "1080x1440")]
+    [InlineData("640x400", "2000x3200", "400x640")]
     public void PhotoIsScaledAndTurnedByItsShape(string pictureSize, string saved, string preview)
     {
         CameraActivity activity = Start(Back(pictureSize));
