@@ -1,7 +1,7 @@
 namespace DraviNo;
 
 [Android.App.ActivityAttribute(ScreenOrientation = Android.Content.PM.ScreenOrientation.SensorPortrait, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.KeyboardHidden)]
-public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolderCallback, Android.Runtime.IJavaObject, System.IDisposable, Java.Interop.IJavaPeerable, Android.Hardware.Camera.IPictureCallback
+public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolderCallback, Android.Hardware.Camera.IPictureCallback
 {
     public const int REQUEST_CAPTURE_IMAGE = 1000;
 

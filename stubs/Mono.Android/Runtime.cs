@@ -1,10 +1,5 @@
-// Stand-in for Android: the Mono.Android runtime types that the activity names. No Java VM runs
-// here, so a Java object is a plain .NET object.
+// Stand-in for Android: the Mono.Android runtime attribute that the activity names.
 namespace Android.Runtime;
-
-public interface IJavaObject
-{
-}
 
 public sealed class GeneratedEnumAttribute : System.Attribute
 {
