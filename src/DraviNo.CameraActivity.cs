@@ -1,6 +1,6 @@
 namespace DraviNo;
 
-[Android.App.ActivityAttribute(ScreenOrientation = Android.Content.PM.ScreenOrientation.SensorPortrait, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.KeyboardHidden)]
+[Android.App.Activity(ScreenOrientation = Android.Content.PM.ScreenOrientation.SensorPortrait, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.KeyboardHidden)]
 public class CameraActivity : Android.App.Activity, Android.Views.ISurfaceHolderCallback, Android.Hardware.Camera.IPictureCallback
 {
     public const int REQUEST_CAPTURE_IMAGE = 1000;
