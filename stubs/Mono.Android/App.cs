@@ -21,7 +21,7 @@ public sealed class ActivityAttribute : System.Attribute
     public ConfigChanges ConfigurationChanges { get; set; }
 }
 
-public class Activity : System.IDisposable
+public class Activity
 {
     internal View ContentView;
 
@@ -77,10 +77,6 @@ public class Activity : System.IDisposable
     public void Finish()
     {
         IsFinishing = true;
-    }
-
-    public void Dispose()
-    {
     }
 }
 
